@@ -25,7 +25,7 @@ public static class Program
     /// <summary>
     /// Builds the weather scene, setting the serialized fields as the scene file does.
     /// </summary>
-    public static WeatherScene BuildScene()
+    public static WeatherScene BuildScene(string serviceURL)
     {
         WeatherScene s = new WeatherScene();
         new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -55,6 +55,7 @@ public static class Program
 
         s.Prompt = Child("Prompt", canvas);
         ServerListener listener = s.Prompt.AddComponent<ServerListener>();
+        Set(listener, "serviceURL", serviceURL);
         Child("Title", s.Prompt).AddComponent<Text>().text = "Device ID";
         Child("Instructions", s.Prompt).AddComponent<Text>().text = "Type the ID of this device, then Return.";
         Child("InputField", s.Prompt).AddComponent<InputField>();
@@ -76,7 +77,8 @@ public static class Program
 
     public static void Main(string[] args)
     {
-        WeatherScene scene = BuildScene();
+        using VoiceCommandService service = new VoiceCommandService(args.Length > 0 ? int.Parse(args[0]) : 5080);
+        WeatherScene scene = BuildScene(service.Url);
         bool running = Show(scene, "");
         string line;
         while (running && (line = Console.ReadLine()) != null && line != "quit")

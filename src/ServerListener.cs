@@ -17,6 +17,7 @@ using HoloPlaySDK;
 public class ServerListener : MonoBehaviour
 {
     [SerializeField] private KeyCode reenterDeviceIDKeyCode = KeyCode.BackQuote;
+    [SerializeField] private string serviceURL = "http://voice-commands.example/";
 
     private string appName = "HoloWeather";
 
@@ -168,7 +169,7 @@ public class ServerListener : MonoBehaviour
         while (true)
         {
             //Wait for commands from the service
-            WWW w = new WWW("http://voice-commands.example/getLatestCommand/" + deviceID + "/" + appName + "/");
+            WWW w = new WWW(serviceURL + "getLatestCommand/" + deviceID + "/" + appName + "/");
 
             yield return w;
 
@@ -219,13 +220,13 @@ public class ServerListener : MonoBehaviour
     IEnumerator CleanWebService()
     {
         //Clean up service for this command
-        WWW w2 = new WWW("http://voice-commands.example/clearLatestCommand/" + deviceID + "/" + appName + "/");
+        WWW w2 = new WWW(serviceURL + "clearLatestCommand/" + deviceID + "/" + appName + "/");
         yield return w2;
     }
 
     IEnumerator ShutDown()
     {
-        WWW w = new WWW("http://voice-commands.example/setInactive/" + deviceID + "/" + appName + "/");
+        WWW w = new WWW(serviceURL + "setInactive/" + deviceID + "/" + appName + "/");
         yield return w;
         Application.Quit();
     }
