@@ -88,20 +88,12 @@ public class ForecastControls : MonoBehaviour
     }
 
     /// <summary>
-    /// State changes go only through here, so timers are reset or mirrored just once for each real
-    /// change.
+    /// State changes go only through here, so timers are reset or mirrored in one place.
     /// </summary>
     private void SetState(SceneState newState)
     {
         var oldState = currentState;
         currentState = newState;
-
-        // Setting the same state again is ignored, so the timer is not reset partway through a
-        // move.
-        if (oldState == newState)
-        {
-            return;
-        }
 
         switch (newState)
         {
@@ -246,8 +238,7 @@ public class ForecastControls : MonoBehaviour
             GameObject textUI;
 
             // Children are created only when there are more entries than exist, and reused
-            // otherwise. Extra children from a longer earlier list stay, and they still count
-            // toward the scroll limit.
+            // otherwise. Extra children from a longer earlier list are removed below.
             if (transform.childCount <= i)
             {
                 textUI = Instantiate(textPrefab, this.transform);
@@ -261,6 +252,10 @@ public class ForecastControls : MonoBehaviour
                 textUI = transform.GetChild(i).gameObject;
             }
             textUI.GetComponent<Text>().text = storedDateTimes[i];
+        }
+        for (int i = transform.childCount - 1; i >= dateTimeStamps.Length; i--)
+        {
+            Destroy(transform.GetChild(i).gameObject);
         }
     }
 

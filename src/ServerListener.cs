@@ -101,12 +101,11 @@ public class ServerListener : MonoBehaviour
             {
                 // Stop searching for new device ID, and revert back to original ID searcher
                 StopAllCoroutines();
-                // Closing the prompt here does not start polling again, so nothing is polled until
-                // an ID is submitted.
                 instructionsText.SetActive(false);
                 inputField.gameObject.SetActive(false);
                 enteringPrompt = false;
                 confirmObject.SetActive(false);
+                StartCoroutine(DownloadWebService());
             }
         }
     }

@@ -99,6 +99,7 @@ public class WeatherTests
     [Fact]
     public void HomeMovesTheSceneAsideAndBackAndAReversedMoveContinuesFromWhereItIs()
     {
+        Assert.Equal(0f, scene.Forecast.GetComponent<CanvasGroup>().alpha);
         Show(Forecast("Oslo", "Snow"));
         Run(1.6f, KeyCode.Home);
         Assert.Equal((-2.4f, -1.4f), (scene.Scene.transform.position.x, scene.Scene.transform.position.y));
@@ -121,8 +122,10 @@ public class WeatherTests
     [Fact]
     public void ButtonsScrollTheForecastAndStopAtBothEnds()
     {
+        Show(Forecast("Oslo", "Snow", "Rain", "Clear", "Snow", "Rain"));
         Show(Forecast("Oslo", "Snow", "Rain", "Clear"));
         Run(1.6f, KeyCode.Home);
+        Assert.Equal(3, scene.Forecast.transform.childCount);
         Run(0.6f, KeyCode.Alpha1);
         Assert.Equal(0.4f, ListY, 3);
         Run(0.6f, KeyCode.Alpha2);
@@ -130,6 +133,7 @@ public class WeatherTests
         Assert.True(scene.Visuals[2].activeSelf);
         Assert.StartsWith("Oslo\n30°F\n", TimeText);
         Run(0.6f, KeyCode.Alpha4);
+        Run(0.6f, KeyCode.Alpha2);
         Run(0.6f, KeyCode.Alpha2);
         Assert.Equal(8.4f, ListY, 3);
         Assert.True(scene.Visuals[0].activeSelf);
@@ -191,6 +195,8 @@ public class WeatherTests
         Assert.Equal("", TimeText);
         Run(0.1f, KeyCode.BackQuote);
         Assert.False(Prompt(1).activeSelf || Prompt(2).activeSelf);
+        Run(0.5f);
+        Assert.StartsWith("Oslo", TimeText);
     }
 
     [Fact]
