@@ -117,8 +117,10 @@ public class ForecastControls : MonoBehaviour
                 break;
             case SceneState.Normal:
                 viewIndex = 0;
-                // Coming back to normal resets the list to its first entry and hides it, so the
-                // next forecast opens at the top.
+                buttonMove = false;
+                startLerp = false;
+                // Coming back to normal stops any scroll, resets the list to its first entry and
+                // hides it, so the next forecast opens at the top.
                 rTrans.anchoredPosition3D = new Vector3(0, startYOffset, 0);
                 sceneMovementTimer = 0f;
                 canvasGroup.alpha = 0f;

@@ -172,9 +172,10 @@ public class ServerListener : MonoBehaviour
 
             yield return w;
 
-            //Extract the Command from the JSON
-            if (w.text != "{}")
+            //Extract the Command from the JSON, unless the request failed
+            if (w.error == null && w.text != "{}")
                 ExtractCommand(w.text);
+            w.Dispose();
 
             //Wait some time
             yield return new WaitForSeconds(.2f);
@@ -221,6 +222,7 @@ public class ServerListener : MonoBehaviour
         //Clean up service for this command
         WWW w2 = new WWW(serviceURL + "clearLatestCommand/" + deviceID + "/" + appName + "/");
         yield return w2;
+        w2.Dispose();
     }
 
     IEnumerator ShutDown()

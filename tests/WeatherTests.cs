@@ -139,6 +139,10 @@ public class WeatherTests
         Assert.True(scene.Visuals[0].activeSelf);
         Run(0.6f, KeyCode.Alpha3);
         Assert.Equal(4.4f, ListY, 3);
+        Run(0.1f, KeyCode.Alpha2);
+        Run(1.6f, KeyCode.Home);
+        Run(2.2f, KeyCode.Home);
+        Assert.Equal(0.4f, ListY, 3);
     }
 
     [Fact]
@@ -222,6 +226,13 @@ public class WeatherTests
         Send("setLatestCommand/4", "normalview");
         Run(2f);
         Assert.Equal(0f, scene.Scene.transform.position.x);
+
+        PlayerLoop.Reset();
+        scene = Program.BuildScene(Service.Url + "missing/");
+        Console.SetOut(log);
+        Run(0.5f);
+        Console.SetOut(console);
+        Assert.Equal("", log.ToString());
     }
 
     [Fact]

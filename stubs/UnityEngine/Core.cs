@@ -296,12 +296,13 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Fetches the text at once; it is empty when the request fails.
+    /// Fetches the text at once; when the request fails, it is empty and error holds the reason.
     /// </summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
         public string text { get; }
+        public string error { get; }
 
         public WWW(string url)
         {
@@ -309,10 +310,18 @@ namespace UnityEngine
             {
                 text = Client.GetStringAsync(url).GetAwaiter().GetResult();
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 text = "";
+                error = e.Message;
             }
+        }
+
+        /// <summary>
+        /// Nothing to release: the stand-in's requests share one HttpClient.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 
