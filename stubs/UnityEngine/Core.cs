@@ -298,7 +298,7 @@ namespace UnityEngine
     /// <summary>
     /// Fetches the text at once; when the request fails, it is empty and error holds the reason.
     /// </summary>
-    public class WWW : IDisposable
+    public class WWW
     {
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
         public string text { get; }
