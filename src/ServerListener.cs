@@ -187,7 +187,7 @@ public class ServerListener : MonoBehaviour
         JSONNode node = JSON.Parse(json);
         // Besides the keywords, the command string may itself be JSON weather data, which is
         // parsed again below.
-        string weather = (string)node["command"];
+        string weather = node["command"];
 
         Debug.Log(weather);
 
