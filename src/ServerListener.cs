@@ -187,29 +187,29 @@ public class ServerListener : MonoBehaviour
         JSONNode node = JSON.Parse(json);
         // Besides the keywords, the command string may itself be JSON weather data, which is
         // parsed again below.
-        string weather = node["command"];
+        string command = node["command"];
 
-        Debug.Log(weather);
+        Debug.Log(command);
 
-        if (weather == "Local")
+        if (command == "Local")
         {
             WeatherInfo.GetInstance().ShowLocal();
         }
-        else if(weather == "metric" || weather == "imperial")
+        else if(command == "metric" || command == "imperial")
         {
-            WeatherInfo.GetInstance().SetUnitString(weather);
+            WeatherInfo.GetInstance().SetUnitString(command);
         }
-        else if(weather == "forecast")
+        else if(command == "forecast")
         {
             SetVisuals.GetInstance().ChangeToForecastView();
         }
-        else if(weather == "normalview")
+        else if(command == "normalview")
         {
             SetVisuals.GetInstance().ChangeToNormalView();
         }
         else
         {
-            JSONNode jNode = JSON.Parse(weather);
+            JSONNode jNode = JSON.Parse(command);
             WeatherInfo.GetInstance().SetWeather(jNode);
         }
         // The latest command is cleared after it is handled; if it isn't cleared, the same command
