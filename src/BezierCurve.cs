@@ -7,22 +7,22 @@ using System.Collections.Generic;
 /// </summary>
 public static class BezierCurve
 {
-    public static void GetBezierCurve(Vector3 A, Vector3 B, Vector3 C, Vector3 D, List<Vector3> allRopeSections)
+    public static void GetBezierCurve(Vector3 A, Vector3 B, Vector3 C, Vector3 D, List<Vector3> curvePoints)
     {
         // Change increment number to lower if want better look
         float increment = 0.1f;
 
         // The caller's list is reused and cleared, so each call replaces the points instead of
         // adding to them.
-        allRopeSections.Clear();
+        curvePoints.Clear();
         // Increment t for additional points along the curve
         for (float t = 0f; t <= 1f; t += increment)
         {
             Vector3 point = DeCasteljausAlgorithm(A, B, C, D, t);    // Calculate the points along the curve
-            allRopeSections.Add(point);                              // Add those points to the list
+            curvePoints.Add(point);                                  // Add those points to the list
         }
         // Add the final destination point to the line
-        allRopeSections.Add(D);
+        curvePoints.Add(D);
     }
 
     // Calculations of a Bezier Curve
