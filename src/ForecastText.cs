@@ -4,12 +4,12 @@ using UnityEngine.UI;
 public class ForecastText : MonoBehaviour
 {
     /// <summary>
-    /// World y where an entry counts as centred. Entries within lerpPos (1 unit) of it brighten and
-    /// come forward.
+    /// World y where an entry counts as centred. Entries within lerpDistance (1 unit) of it brighten
+    /// and come forward.
     /// </summary>
     private float canvasCenterInWorldCoords = 0.4f;
     private ForecastControls controlsScript;
-    private float lerpPos;
+    private float lerpDistance;
     private float zForwardPos;
     private RectTransform rTrans;
 
@@ -21,7 +21,7 @@ public class ForecastText : MonoBehaviour
     private void Awake()
     {
         controlsScript = GetComponentInParent<ForecastControls>();
-        lerpPos = 1f;
+        lerpDistance = 1f;
         rTrans = GetComponent<RectTransform>();
 
         zForwardPos = controlsScript.zForwardPos;
@@ -43,12 +43,12 @@ public class ForecastText : MonoBehaviour
     private void Update()
     {
         float distFromCanCenter = Mathf.Abs(transform.position.y - canvasCenterInWorldCoords);
-        if (distFromCanCenter < lerpPos)
+        if (distFromCanCenter < lerpDistance)
         {
-            // distance 0 gives full colour and full forward z, and distance near lerpPos gives the
-            // inactive colour at z 0. Example: a distance of 0.25 gives lerpT 0.25 and z = 0.75 *
-            // zForwardPos.
-            float lerpT = Mathf.Clamp01(distFromCanCenter / lerpPos);
+            // distance 0 gives full colour and full forward z, and distance near lerpDistance gives
+            // the inactive colour at z 0. Example: a distance of 0.25 gives lerpT 0.25 and
+            // z = 0.75 * zForwardPos.
+            float lerpT = Mathf.Clamp01(distFromCanCenter / lerpDistance);
             uiText.color = Color.Lerp(mainColor, inactiveColor, lerpT);
             textOutline.effectColor = Color.Lerp(outlineMainCol, outlineInactiveCol, lerpT);
             float lerpZ = Mathf.Lerp(0, zForwardPos, 1 - lerpT);
